@@ -39,9 +39,9 @@ public class DealerModel
     {
         try
         {
-            // Treats the last three characters as the inward code, so "AB1 2CD" gives outcode "AB1
-            // " with its trailing space and will not match "AB1".
-            string outcode = postcode.Substring(0, postcode.Length - 3);
+            // Treats the last three characters as the inward code; the space between the two halves
+            // is trimmed, so "AB1 2CD" and "AB12CD" both give outcode "AB1".
+            string outcode = postcode.Substring(0, postcode.Length - 3).Trim();
 
             // FirstOrDefault yields null when no outcode matches; the null dereference below then
             // lands in the catch.

@@ -162,7 +162,7 @@ public class Graph : UIManagerPanel
 
 			if (index < graphMakerHelper.seriesData.Count)
 			{
-				IEnumerable<Color> usedColours = from data in graphMakerHelper.seriesData where graphMakerHelper.colours.Contains (data.color) select data.color;	
+				IEnumerable<Color> usedColours = from series in graphMakerHelper.seriesData where graphMakerHelper.colours.Contains (series.color) select series.color;	
 				// First palette colour not used by any series, so each shown model keeps a
 				// distinct colour.
 				Color offColour = (from color in graphMakerHelper.colours where !usedColours.Contains (color) select color).FirstOrDefault ();

@@ -114,6 +114,7 @@ public class ModelSelect : UIManagerPanel
             // during the rest of this method.
             Destroy(child.gameObject);
         }
+        modelOptions.Clear();
         
         // Display models
         foreach (VehicleModel vehcile in Data.INSTANCE.vehicles)
@@ -143,8 +144,7 @@ public class ModelSelect : UIManagerPanel
             modelOption.vrLogo.gameObject.SetActive(!string.IsNullOrEmpty(vehcile.vr_experience));
             modelOption.KMIlogo.gameObject.SetActive(vehcile.kmi);
 
-            // Entries are only appended, so calling this again leaves entries that point at
-            // destroyed objects.
+            // The list was cleared above, so after a rebuild it holds only the rows on screen.
             modelOptions.Add(modelOption);
         }
     }

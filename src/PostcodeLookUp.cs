@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LordaRia.UINavigation;
-using Pelican;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using DataMapper;
 using LordaRia.UINavigation;
 using UnityEngine;
 using UnityEngine.UI;

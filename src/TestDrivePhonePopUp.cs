@@ -1,5 +1,4 @@
 using LordaRia.UINavigation;
-using Pelican;
 using UnityEngine;
 using UnityEngine.UI;
 

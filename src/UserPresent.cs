@@ -33,6 +33,7 @@ public class UserPresent : MonoBehaviour
       if (_idleCount >= 25)
       {
         isMoving = false;
+        _moveCount = 0;
       }
       else
       {
@@ -42,8 +43,7 @@ public class UserPresent : MonoBehaviour
     }
     else
     {
-      // _moveCount is never reset. After 25 moving frames in total, any single frame outside the
-      // range sets moving.
+      // _moveCount is reset while idle, so moving again takes 25 frames outside the range.
       if (_moveCount >= 25)
       {
         // The current rotation becomes the new reference for idle checks.

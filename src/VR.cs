@@ -1,4 +1,3 @@
-using DG.Tweening;
 using LordaRia.UINavigation;
 using UnityEngine;
 using UnityEngine.UI;

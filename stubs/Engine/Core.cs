@@ -305,13 +305,17 @@ namespace UnityEngine
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<Invocation> invokes = new List<Invocation>();
         internal static List<GameObject> destroyQueue = new List<GameObject>();
+        static List<Func<bool>> _hooks = new List<Func<bool>>();
         public static bool loading;
+
+        /// <summary>Runs step on every frame, after Update, until it answers true (for plugin stand-ins).</summary>
+        public static void EveryFrame(Func<bool> step) { _hooks.Add(step); }
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Forgets every object and resets the clock (a fresh player).</summary>
         public static void Reset()
         {
-            objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
+            objects.Clear(); behaviours.Clear(); _hooks.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             Time.time = 0; Time.frameCount = 0; loading = false;
         }
 
@@ -420,6 +424,9 @@ namespace UnityEngine
             }
 
             Broadcast("Update");
+            foreach (Func<bool> hook in _hooks.ToList())
+                if (hook())
+                    _hooks.Remove(hook);
 
             foreach (Invocation inv in invokes.Where(i => i.due <= Time.time).OrderBy(i => i.due).ToList())
             {

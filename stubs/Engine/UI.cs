@@ -7,6 +7,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase { }
 
@@ -28,6 +29,15 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in _listeners.ToArray()) a(arg0); }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        readonly List<UnityAction<T0, T1, T2>> _listeners = new List<UnityAction<T0, T1, T2>>();
+        public void AddListener(UnityAction<T0, T1, T2> call) { _listeners.Add(call); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var a in _listeners.ToArray()) a(arg0, arg1, arg2); }
     }
 }
 
