@@ -169,6 +169,12 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>The active object of that name (a top-level one first).</summary>
+        public static GameObject Find(string name)
+        {
+            return EngineLoop.objects.Where(g => g.name == name && g.activeInHierarchy).OrderBy(g => g.transform.parent == null ? 0 : 1).FirstOrDefault();
+        }
+
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return EngineLoop.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
@@ -542,8 +548,16 @@ namespace UnityEngine
         {
             if (value is Object o)
                 return map.TryGetValue(o, out Object mapped) ? mapped : o;
-            if (value is Events.UnityEventBase)
-                return Activator.CreateInstance(value.GetType());
+            if (value is Events.UnityEventBase unityEvent)
+            {
+                // Listeners on objects inside the copied hierarchy follow to the copies, as
+                // Inspector-wired (persistent) listeners do; others stay behind.
+                var copy = (Events.UnityEventBase)Activator.CreateInstance(value.GetType());
+                foreach (Delegate d in unityEvent.listeners)
+                    if (d.Target is Object target && map.TryGetValue(target, out Object mapped))
+                        copy.listeners.Add(Delegate.CreateDelegate(d.GetType(), mapped, d.Method));
+                return copy;
+            }
             if (value is Array array && !(value is byte[]))
             {
                 var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);

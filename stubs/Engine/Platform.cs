@@ -171,6 +171,7 @@ namespace UnityEngine
         public void SetTrigger(string name) { _parameters[name] = true; }
         public void ResetTrigger(string name) { _parameters.Remove(name); }
         public void SetBool(string name, bool value) { _parameters[name] = value; }
+        public bool GetTrigger(string name) { return _parameters.ContainsKey(name) && _parameters[name] is bool b && b; }
         public bool GetBool(string name) { return _parameters.TryGetValue(name, out object v) && (bool)v; }
     }
 

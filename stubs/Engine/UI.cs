@@ -9,12 +9,17 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public abstract class UnityEventBase { }
+    public abstract class UnityEventBase
+    {
+        /// <summary>The listeners, so that Instantiate can point those on the copied objects at the copies.</summary>
+        internal abstract System.Collections.IList listeners { get; }
+    }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
+        internal override System.Collections.IList listeners { get { return _listeners; } }
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
@@ -25,6 +30,7 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+        internal override System.Collections.IList listeners { get { return _listeners; } }
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
@@ -35,6 +41,7 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         readonly List<UnityAction<T0, T1, T2>> _listeners = new List<UnityAction<T0, T1, T2>>();
+        internal override System.Collections.IList listeners { get { return _listeners; } }
         public void AddListener(UnityAction<T0, T1, T2> call) { _listeners.Add(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var a in _listeners.ToArray()) a(arg0, arg1, arg2); }
