@@ -49,7 +49,7 @@ public class Host
             }
             catch (Exception e)
             {
-                Console.WriteLine("! " + e.Message);
+                Console.WriteLine("! " + e);
             }
         }
     }
@@ -101,7 +101,8 @@ public class Host
             case "touch": Touch(line.Split(' ').Skip(1).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()); return;
             case "click":
                 Button button = Find(parts[1]).GetComponent<Button>();
-                if (button.interactable) button.onClick.Invoke();
+                if (!button.gameObject.activeInHierarchy) Console.WriteLine("(not visible)");
+                else if (button.interactable) button.onClick.Invoke();
                 else Console.WriteLine("(not interactable)");
                 break;
             case "toggle": Find(parts[1]).GetComponent<Toggle>().isOn = rest == "on"; break;
@@ -236,7 +237,7 @@ public class Host
         foreach (Transform child in t)
         {
             GameObject go = child.gameObject;
-            if (!go.activeSelf || go.name == "OVERLAY_COVER" || (go.name == "Text" && t.GetComponent<Button>() != null))
+            if (!go.activeSelf || go.name == "OVERLAY_COVER" || (t.GetComponent<Button>() != null && (go.GetComponent<Text>() != null || go.GetComponent<TextMeshProUGUI>() != null)))
                 continue;
             string p = path.Length == 0 || path == "Content" ? go.name : path + "/" + go.name;
             if (go.GetComponent<InputField>() is InputField field)
@@ -253,7 +254,9 @@ public class Host
             {
                 Image image = go.GetComponent<Image>();
                 sb.Append("  [button] " + p + " \"" + go.transform.Cast<Transform>().Select(x => x.GetComponent<Text>()?.text ?? x.GetComponent<TextMeshProUGUI>()?.text).FirstOrDefault(x => x != null) + "\""
-                    + (button.interactable ? "" : " (disabled)") + (image != null && image.color.a < 1 ? " (dimmed)" : "") + "\n");
+                    + (button.interactable ? "" : " (disabled)") + (image != null && image.color.a < 1 ? " (dimmed)" : "")
+                    + (image?.sprite?.texture?.name is string sprite && sprite != "blank" ? " [" + sprite + "]" : "")
+                    + (image != null && image.color.a == 1 && image.color != Color.white ? " " + image.color : "") + "\n");
             }
             else if (go.GetComponent<Text>() is Text text && text.text.Length > 0)
                 sb.Append("  [text] " + p + ": " + text.text.Replace("\n", "\\n") + "\n");
