@@ -214,6 +214,8 @@ public class Data : MonoBehaviour
 			postcode_locations = ObjectSerialisation.LoadObjectFromDisk<List<PostcodeModel>>("postcode_locations");
 			dealers = ObjectSerialisation.LoadObjectFromDisk<List<DealerModel>>("dealers");
 			app_settings = ObjectSerialisation.LoadObjectFromDisk<AppSettingsModel>("app_settings");
+			// The policy texts come from app_settings here too, so capture works after an offline start.
+			SetupPanels();
 
 			DownloadVehicleImages();
 			DownloadBackGrounds();
