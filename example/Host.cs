@@ -20,12 +20,19 @@ public class Host
     string _lastTop;
     public bool quit;
 
-    public Host(string dataFolder)
+    public Host(string dataFolder, bool offline = false)
     {
         Application.persistentDataPath = Path.GetFullPath(dataFolder).TrimEnd('/');
         Directory.CreateDirectory(Application.persistentDataPath);
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.internetReachability = offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.quitRequested = false;
+        Application.platform = RuntimePlatform.Android;
+        UnityEngine.Screen.width = 1080;
+        UnityEngine.Screen.height = 1920;
+        UnityEngine.Screen.dpi = 420;
+        UnityEngine.Screen.orientation = ScreenOrientation.Portrait;
+        InputTracking.headRotation = Quaternion.identity;
+        XRSettings.enabled = false;
         Scene.Load();
     }
 
@@ -33,12 +40,14 @@ public class Host
     {
         string data = Path.Combine(Path.GetTempPath(), "dealer-app-data");
         TextReader input = Console.In;
+        bool offline = false;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+            else if (args[i] == "--offline") offline = true;
             else input = new StreamReader(args[i]);
         }
-        var host = new Host(data);
+        var host = new Host(data, offline);
         host.Wait(0.1f);
         string line;
         while (!host.quit && (line = input.ReadLine()) != null)

@@ -119,6 +119,7 @@ public static class Scene
         resize.maxHeight = 1600;
         modelSelect.modelContainer.gameObject.AddComponent<MaxWidth>().maxWidth = 1000;
         var row = Go("ModelListBtn", prefabs);
+        ((RectTransform)row.transform).anchorMin = ((RectTransform)row.transform).anchorMax = new Vector2(0.5f, 1f);
         ((RectTransform)row.transform).sizeDelta = new Vector2(1000, 300);
         row.AddComponent<CanvasGroup>();
         ModelListBtn listBtn = row.AddComponent<ModelListBtn>();
@@ -237,9 +238,6 @@ public static class Scene
         vr.disableNativeBack = true;
         c = Content(vr);
         Btn(c, "startBtn", "START VR", vr.StartVR);
-        Btn(c, "toggleVrBtn", "CARDBOARD / TRACKING", null).gameObject.AddComponent<ToggleVr>();
-        Button toggleVr = c.Find("toggleVrBtn").GetComponent<Button>();
-        toggleVr.onClick.AddListener(toggleVr.GetComponent<ToggleVr>().ToggleVR);
         vr.videoSphere = Go("videoSphere", vr.transform);
         vr.vcr = vr.gameObject.AddComponent<ImmersiveVCR>();
         vr.vcr._sphere = vr.videoSphere.transform;
@@ -252,6 +250,8 @@ public static class Scene
         vr.alignClip = new AudioClip { name = "align" };
         vr.countClip = new AudioClip { name = "count" };
         vr.crossHair = Go("crossHair", vr.cardboardUI.transform, false);
+        Button toggleVr = Btn(vr.cardboardUI.transform, "toggleVrBtn", "CARDBOARD / TRACKING", null);
+        toggleVr.onClick.AddListener(toggleVr.gameObject.AddComponent<ToggleVr>().ToggleVR);
         vr.alignPanel = Go("alignPanel", vr.cardboardUI.transform, false);
         Label(vr.alignPanel.transform, "alignText", "LOOK AT THE SPINNER AND HOLD STILL");
         SpinnerFinished spinner = Go("spinner", vr.alignPanel.transform).AddComponent<SpinnerFinished>();
@@ -295,7 +295,8 @@ public static class Scene
         var additional = Panel<UIManagerPanel>("AdditionalInfo", Dir.FADE, true);
         c = Content(additional);
         end.noteInputField = Field(c, "noteInputField", "Additional information");
-        Btn(c, "doneBtn", "DONE", () => UIManager.INSTANCE.PopPanelFromStack());
+        Btn(c, "submitBtn", "SUBMIT", end.SubmitBtn);
+        Btn(c, "closeBtn", "CLOSE", () => UIManager.INSTANCE.PopPanelFromStack());
 
         var submitted = Panel<UIManagerPanel>("Submited");
         c = Content(submitted);

@@ -321,6 +321,14 @@ namespace UnityEngine
         /// <summary>Forgets every object and resets the clock (a fresh player).</summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects.Where(o => o.transform.parent == null && o.activeInHierarchy).ToList())
+                Deactivate(go);
+            foreach (GameObject go in objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components)
+                    c.destroyed = true;
+            }
             objects.Clear(); behaviours.Clear(); _hooks.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             Time.time = 0; Time.frameCount = 0; loading = false;
         }
