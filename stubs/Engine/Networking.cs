@@ -88,7 +88,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public static float latency = 0.15f;
+        public static float latency = 0.25f;
         static readonly HttpClient Client = new HttpClient();
         static readonly List<UnityWebRequest> Sent = new List<UnityWebRequest>();
 
