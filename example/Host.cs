@@ -17,7 +17,8 @@ using UnityEngine.XR;
 
 public class Host
 {
-    string _lastTop;
+    string _lastTop, _seenTop;
+    int _settled;
     public bool quit;
 
     public Host(string dataFolder, bool offline = false)
@@ -73,8 +74,11 @@ public class Host
                 cam.transform.localRotation = InputTracking.GetLocalRotation(XRNode.CenterEye);
         EngineLoop.Frame(1f / 60f);
         quit |= Application.quitRequested;
+        // Printed once the new top panel has settled (its appear callbacks wait a frame).
         string top = TopName();
-        if (top != _lastTop)
+        _settled = top == _seenTop ? _settled + 1 : 0;
+        _seenTop = top;
+        if (top != _lastTop && _settled == 2)
         {
             _lastTop = top;
             Console.WriteLine(Screen());
