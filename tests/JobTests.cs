@@ -357,20 +357,13 @@ public class JobTests : AppTest
 
         DataQue.instance.pollTime = 2;
         Environment.SetEnvironmentVariable("UNITY_HOSTS", "data-portal.example=http://127.0.0.1:1,cms.example=http://127.0.0.1:" + server.Port);
-        SubmitLeadFromHome("third@example.com");
+        SubmitLead(2, "third@example.com");
         Play("wait 1");
         Assert.Single(DataQue.instance.que);
         Environment.SetEnvironmentVariable("UNITY_HOSTS", "data-portal.example=http://127.0.0.1:" + server.Port + ",cms.example=http://127.0.0.1:" + server.Port);
         Play("wait 3");
         Assert.Empty(DataQue.instance.que);
         Assert.Equal("third@example.com", (string)server.Leads.Last()["email"]);
-    }
-
-    void SubmitLeadFromHome(string email)
-    {
-        PickModel(2);
-        Capture(email);
-        Play("click DataCapture3/nextBtn\nwait 1\nclick DataCapture4/nextBtn\nwait 1\nclick ExperienceOptions/nextBtn\nwait 1\nclick EndChoices/submitBtn");
     }
 
     [Fact]
