@@ -201,7 +201,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -216,12 +215,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in EngineLoop.coroutines.Where(c => c.owner == this))
-                co.done = true;
-        }
-
         public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
@@ -231,7 +224,6 @@ namespace UnityEngine
 
         public void CancelInvoke() { EngineLoop.invokes.RemoveAll(i => i.owner == this); }
         public void CancelInvoke(string methodName) { EngineLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-        public bool IsInvoking(string methodName) { return EngineLoop.invokes.Any(i => i.owner == this && i.method == methodName); }
     }
 
     public class YieldInstruction { }
@@ -590,7 +582,6 @@ namespace UnityEngine
         [NonSerialized] internal List<Transform> children = new List<Transform>();
         [NonSerialized] public Vector3 localPosition;
         [NonSerialized] public Quaternion localRotation = Quaternion.identity;
-        [NonSerialized] public Vector3 localScale = Vector3.one;
 
         public Transform parent { get { return parentField; } set { SetParent(value); } }
         public int childCount { get { return children.Count; } }
@@ -628,7 +619,6 @@ namespace UnityEngine
 
         public void SetAsLastSibling() { if (parentField != null) { parentField.children.Remove(this); parentField.children.Add(this); } }
         public void SetAsFirstSibling() { if (parentField != null) { parentField.children.Remove(this); parentField.children.Insert(0, this); } }
-        public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
 
         public Vector3 position
         {

@@ -22,11 +22,6 @@ namespace UnityEngine
         {
             get { return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); }
         }
-
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-        }
     }
 }
 
@@ -86,7 +81,7 @@ namespace UnityEngine.Networking
         public override bool isDone { get { return request.isDone; } }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public static float latency = 0.25f;
         static readonly HttpClient Client = new HttpClient();
@@ -217,10 +212,6 @@ namespace UnityEngine.Networking
 
         public long responseCode { get { return isDone ? _code : 0; } }
         public string error { get { return isDone ? _error : null; } }
-        public bool isNetworkError { get { return isDone && _error != null && _code == 0; } }
-        public bool isHttpError { get { return isDone && _code >= 400; } }
-        public ulong downloadedBytes { get { return (ulong)_received; } }
         public float downloadProgress { get { return isDone ? 1f : _total > 0 ? (float)_received / _total : 0f; } }
-        public void Dispose() { }
     }
 }

@@ -105,7 +105,6 @@ namespace UnityEngine
         static Touch[] _touches = new Touch[0];
 
         public static Touch[] touches { get { return _touches; } }
-        public static int touchCount { get { return _touches.Length; } }
         public static void PressKey(KeyCode key) { _down.Add(key); }
         public static void SetTouches(params Touch[] touches) { _touches = touches; }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
@@ -169,10 +168,8 @@ namespace UnityEngine
 
         public bool IsInTransition(int layerIndex) { return false; }
         public void SetTrigger(string name) { _parameters[name] = true; }
-        public void ResetTrigger(string name) { _parameters.Remove(name); }
         public void SetBool(string name, bool value) { _parameters[name] = value; }
         public bool GetTrigger(string name) { return _parameters.ContainsKey(name) && _parameters[name] is bool b && b; }
-        public bool GetBool(string name) { return _parameters.TryGetValue(name, out object v) && (bool)v; }
     }
 
     public class AudioClip : Object { }

@@ -21,7 +21,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         internal override System.Collections.IList listeners { get { return _listeners; } }
         public void AddListener(UnityAction call) { _listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
     }
@@ -32,7 +31,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         internal override System.Collections.IList listeners { get { return _listeners; } }
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in _listeners.ToArray()) a(arg0); }
     }
@@ -59,7 +57,7 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public class Canvas : Behaviour { public RenderMode renderMode; }
-    public class CanvasGroup : Behaviour { public float alpha = 1f; public bool interactable = true; }
+    public class CanvasGroup : Behaviour { public float alpha = 1f; }
 
     public class Texture2D : Object
     {
@@ -177,7 +175,7 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour { }
 
-    public class ScrollRect : UIBehaviour { public float horizontalNormalizedPosition; public float verticalNormalizedPosition; }
+    public class ScrollRect : UIBehaviour { public float horizontalNormalizedPosition; }
 
     public class GraphicRaycaster : Behaviour { }
 
