@@ -45,7 +45,15 @@ public class DataImporter : MonoBehaviour
     {
         instance = this;
         Directory.CreateDirectory(CacheFolder);
-        allFilesOnDisk = Directory.GetFiles(CacheFolder).Select(f => CacheFolder + "/" + Path.GetFileName(f)).ToList();
+        allFilesOnDisk = CachedFiles();
+    }
+
+    /// <summary>
+    /// The cache's files, named as GetLocalCahcheFilePathForUrl names them.
+    /// </summary>
+    static List<string> CachedFiles()
+    {
+        return Directory.GetFiles(CacheFolder).Select(f => CacheFolder + "/" + Path.GetFileName(f)).ToList();
     }
 
     void Update()
@@ -229,7 +237,7 @@ public class DataImporter : MonoBehaviour
     {
         List<string> keep = keepUrls.Where(u => !string.IsNullOrEmpty(u)).Select(GetLocalCahcheFilePathForUrl).ToList();
 
-        foreach (string file in Directory.GetFiles(CacheFolder).Select(f => CacheFolder + "/" + Path.GetFileName(f)))
+        foreach (string file in CachedFiles())
         {
             if (!keep.Contains(file) && downloads.Find(d => d.localPath == file) == null)
             {
