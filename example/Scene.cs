@@ -295,6 +295,7 @@ public static class Scene
         var additional = Panel<UIManagerPanel>("AdditionalInfo", Dir.FADE, true);
         c = Content(additional);
         end.noteInputField = Field(c, "noteInputField", "Additional information");
+        end.noteInputField.onValueChanged.AddListener(end.NoteUpdated);
         Btn(c, "submitBtn", "SUBMIT", end.SubmitBtn);
         Btn(c, "closeBtn", "CLOSE", () => UIManager.INSTANCE.PopPanelFromStack());
 

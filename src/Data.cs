@@ -432,6 +432,7 @@ public class Data : MonoBehaviour
 			{
 				user = ObjectSerialisation.LoadObjectFromDisk<UserModel>("user");
 				home.dealerName.text = INSTANCE.user.name;
+				home.adminBtn.SetActive(!string.IsNullOrEmpty(INSTANCE.user.admin_pin));
 
 				if (getContent)
 					LoadDataFromDisk();
@@ -486,7 +487,7 @@ public class Data : MonoBehaviour
 				{
 					DataImporter.OAuth(BASE_URL + AUTH, true, () =>
 					{
-						GetUser();
+						GetUser(getContent);
 					},
 					() => 
 					{

@@ -25,6 +25,12 @@ public class EndChoices : UIManagerPanel
 		noteInputField.text = Data.INSTANCE.currentCustomer.additional_info;
 	}
 
+	public void NoteUpdated(string note)
+	{
+		// Kept on the customer as it is typed, so a note left without submitting still reaches the lead.
+		Data.INSTANCE.currentCustomer.additional_info = note;
+	}
+
 	public void ModelsBtn()
 	{
 		// Contains guards against adding the same customerInfo twice when the user comes back here

@@ -66,8 +66,8 @@ public class ExperienceOptions : UIManagerPanel
 	{
 		if (isON) {
 			// A test drive needs a phone number; without one the flag stays false and the popup
-			// collects it.
-			if(string.IsNullOrEmpty(Data.INSTANCE.currentCustomer.telephone))
+			// collects it. A booking already recorded, restored in ViewWillAppear, opens no popup.
+			if(string.IsNullOrEmpty(Data.INSTANCE.currentCustomer.telephone) && !Data.INSTANCE.currentModel.customerInfo.book_testdrive)
 			{
 				UIManager.INSTANCE.PerformSegueWithIdentifier ("TestDrivePhonePopUp");
 			}
@@ -82,8 +82,9 @@ public class ExperienceOptions : UIManagerPanel
 
 	public void DigitalBrochureToggle(bool isON)
 	{
-		// The flag is not set here; the brochure popup records the email or SMS choice.
-		if(isON)
+		// The flag is not set here; the brochure popup records the email or SMS choice. A choice
+		// already recorded, restored in ViewWillAppear, opens no popup.
+		if(isON && !Data.INSTANCE.currentModel.customerInfo.email_send_digital_brochure && !Data.INSTANCE.currentModel.customerInfo.sms_send_digital_brochure)
 		{
 			UIManager.INSTANCE.PerformSegueWithIdentifier ("BrochureOptionsPopUp");
 		}

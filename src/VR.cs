@@ -58,7 +58,8 @@ public class VR : UIManagerPanel
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.Escape))
+        // The panel stays active beneath later panels, so Escape counts only while VR is on top.
+        if (Input.GetKeyDown(KeyCode.Escape) && UIManager.INSTANCE.stack[UIManager.INSTANCE.stack.Count - 1] == gameObject)
         {
             // A diagonal over 6.5 inches counts as a tablet, which only gets tracking. Smaller
             // screens get the full cardboard view. TurnOnVRCam and CloseVR use the same test, and

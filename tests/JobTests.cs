@@ -114,8 +114,10 @@ public class JobTests : AppTest
     {
         SignIn("staff@example.com", "staff123");
         Assert.False(Find("Home/adminBtn").activeSelf);
+        Start(offline: true);
+        Play("wait 1");
+        Assert.False(Find("Home/adminBtn").activeSelf);
         Assert.NotNull(Get<Image>("Home/image").sprite);
-        Play("offline");
         DataQue.AddJson("https://data-portal.example/api/app_api/?action=register_user", "{}");
         DataQue.AddJson("https://data-portal.example/api/app_api/?action=register_user", "{}");
         Play("wait 0.2");
@@ -281,7 +283,9 @@ public class JobTests : AppTest
         Assert.Equal("Rate", Top);
         Assert.True(Data.INSTANCE.currentModel.customerInfo.vr_taken);
 
-        Play("key Escape\nwait 1\nclick ExperienceOptions/nextBtn\nwait 1\ntoggle Terms/agreeToggle on\nwait 0.1\nclick Terms/agreeBtn\nwait 1");
+        Play("click Rate/nextBtn\nwait 1\nkey Cancel\nwait 1\nkey Escape\nwait 1");
+        Assert.Equal(new[] { "Load", "Home", "ModelSelect", "DataCapture1", "DataCapture2", "DataCapture3", "DataCapture4", "ExperienceOptions" }, UIManager.INSTANCE.stack.Select(p => p.name));
+        Play("click ExperienceOptions/nextBtn\nwait 1\ntoggle Terms/agreeToggle on\nwait 0.1\nclick Terms/agreeBtn\nwait 1");
         UnityEngine.Screen.dpi = 160;
         Play("click VR/startBtn\nwait 1");
         Assert.True(CardboardCamera.INSTANCE.trackingEnabled);
@@ -302,6 +306,7 @@ public class JobTests : AppTest
         Assert.Equal(3, Get<StarRating>("Rate/starRating").stars.Count(s => s.sprite.name == "filled_star"));
         Assert.True(Find("Rate/testdriveToggle").activeSelf);
         Assert.True(Find("Rate/brouchureToggle").activeSelf);
+        Play("toggle Rate/brouchureToggle on\nwait 1\ntoggle BrochureOptionsPopUp/emailToggle on\nclick BrochureOptionsPopUp/sendBtn\nwait 1");
         Play("click Rate/starRating/star5\ntoggle Rate/testdriveToggle on\nclick Rate/nextBtn\nwait 1");
         Assert.Equal("EndChoices", Top);
         Assert.Equal(5, Data.INSTANCE.currentModel.customerInfo.star_rating);
@@ -309,9 +314,10 @@ public class JobTests : AppTest
         Play("key Escape\nwait 1");
         Assert.Equal("Rate", Top);
         Assert.False(Find("Rate/testdriveToggle").activeSelf);
-        Assert.True(Find("Rate/addHeader").activeSelf);
+        Assert.False(Find("Rate/addHeader").activeSelf);
         Play("key Escape\nwait 1");
         Assert.Equal("ExperienceOptions", Top);
+        Assert.True(Get<Toggle>("ExperienceOptions/brouchureToggle").isOn);
     }
 
     [Fact]
@@ -327,7 +333,7 @@ public class JobTests : AppTest
         Assert.True(Find("EndChoices/modelsButton").activeSelf);
         Play("click EndChoices/modelsButton\nwait 1\nclick ModelSelect/modelContainer/#1/button\nwait 1\nclick Warning/cancel\nwait 1\nclick ExperienceOptions/nextBtn\nwait 1");
         Assert.False(Find("EndChoices/modelsButton").activeSelf);
-        Play("click EndChoices/additionalBtn\nwait 1\ntype AdditionalInfo/noteInputField Wants a blue one\nclick AdditionalInfo/submitBtn\nwait 2");
+        Play("click EndChoices/additionalBtn\nwait 1\ntype AdditionalInfo/noteInputField Wants a blue one\nclick AdditionalInfo/closeBtn\nwait 1\nclick EndChoices/submitBtn\nwait 2");
         Assert.Equal("Submited", Top);
         var lead = server.Leads.Last();
         Assert.Equal("j13@example.com", (string)lead["email"]);
@@ -370,7 +376,10 @@ public class JobTests : AppTest
     public void J15_AdminPinSignIn()
     {
         SignIn();
-        Play("click Home/adminBtn\nwait 1\ntype Passcode/passcodeInputField 000000\nclick Passcode/loginBtn\nwait 1");
+        OAuthConfig.accessToken = "expired";
+        Play("click Home/adminBtn\nwait 2");
+        Assert.Equal("Passcode", Top);
+        Play("type Passcode/passcodeInputField 000000\nclick Passcode/loginBtn\nwait 1");
         Assert.Contains("title: OOPS", Screen);
         Play("click Warning/submit\nwait 1");
         OAuthConfig.accessToken = "expired";
