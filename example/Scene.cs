@@ -61,7 +61,7 @@ public static class Scene
 
         // Load
         var load = Panel<UIManagerPanel>("Load", Dir.NONE);
-        load.showNavbar = false;
+        load.showBackButton = false;
         Transform c = Content(load);
         Image barBack = Add<Image>(c, "progressBarBack");
         data.progressBar = Add<Image>(barBack.transform, "progressBar");
@@ -73,6 +73,7 @@ public static class Scene
         // Login and Forgot
         var login = Panel<Login>("Login");
         login.showBackButton = false;
+        login.disableNativeBack = true;
         c = Content(login);
         login.emailInputField = Field(c, "emailInputField", "Email");
         login.passwordInputField = Field(c, "passwordInputField", "Password");
@@ -113,6 +114,7 @@ public static class Scene
         Button badge = Btn(c, "vrBadge", "", modelSelect.DownloadAllTheVR);
         modelSelect.vrNumberLabel = Label(Go("vrBadgeCircle", badge.transform).transform, "vrNumberLabel");
         modelSelect.modelContainer = Go("modelContainer", c).transform;
+        ((RectTransform)modelSelect.modelContainer).anchorMin = ((RectTransform)modelSelect.modelContainer).anchorMax = ((RectTransform)modelSelect.modelContainer).pivot = new Vector2(0.5f, 1f);
         Resize resize = modelSelect.modelContainer.gameObject.AddComponent<Resize>();
         resize.content = (RectTransform)modelSelect.modelContainer;
         resize.minHeight = 400;

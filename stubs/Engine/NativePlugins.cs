@@ -84,6 +84,7 @@ namespace VoxelBusters.NativePlugins
         {
             notification.ID = Guid.NewGuid().ToString("N").Substring(0, 8);
             scheduled.Add(notification);
+            Console.WriteLine("[Push] scheduled " + notification.ID + ": " + notification.AndroidProperties?.ContentTitle);
             if (scheduled.Count == 1)
                 EngineLoop.EveryFrame(DeliverDue);
             return notification.ID;

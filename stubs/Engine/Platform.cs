@@ -52,7 +52,7 @@ namespace UnityEngine
     {
         public static string deviceModel = "Host Phone";
         public static string operatingSystem = "Android OS 13 (host)";
-        public static string deviceUniqueIdentifier = Environment.MachineName.GetHashCode().ToString("x8") + "-host";
+        public static string deviceUniqueIdentifier = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).Substring(0, 16).ToLowerInvariant() + "-host";
     }
 
     /// <summary>Kept in a file beside persistentDataPath, written on every change.</summary>

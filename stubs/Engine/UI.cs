@@ -93,8 +93,14 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text = string.Empty;
+        [SerializeField] string m_Text = string.Empty;
         public TextAnchor alignment;
+
+        public string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? string.Empty; }
+        }
     }
 
     public class Image : Graphic
