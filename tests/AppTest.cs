@@ -1,10 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using LordaRia.UINavigation;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,13 +64,28 @@ public abstract class AppTest : IDisposable
         host.Wait(0.1f);
     }
 
-    /// <summary>Plays the actions, one a line, and answers what was printed meanwhile.</summary>
+    /// <summary>Plays the actions, one a line, and answers what was printed meanwhile; a wait is Run's.</summary>
     protected string Play(string actions)
     {
         int mark = _out.GetStringBuilder().Length;
         foreach (string line in actions.Split('\n'))
-            host.Do(line);
+            if (line.StartsWith("wait "))
+                Run(float.Parse(line.Substring(5), CultureInfo.InvariantCulture));
+            else
+                host.Do(line);
         return _out.ToString().Substring(mark);
+    }
+
+    /// <summary>Runs frames until that many seconds have passed with no request in flight, so that a
+    /// wait lasts until every answer has come however slow the machine; stops early once done says so.</summary>
+    protected void Run(float seconds, Func<bool> done = null)
+    {
+        for (float t = 0; t < seconds && !host.quit && !(done != null && done()); )
+        {
+            host.Frame();
+            if (UnityWebRequest.pending == 0)
+                t += 1f / 60f;
+        }
     }
 
     protected string Output { get { return _out.ToString(); } }

@@ -76,11 +76,11 @@ public class JobTests : AppTest
         Start();
         Play("wait 1\ntype Login/emailInputField dealer@example.com\ntype Login/passwordInputField dealer123\nclick Login/loginBtn");
         bool barShown = false;
-        for (int i = 0; i < 300 && Top != "Home"; i++)
+        Run(5, () =>
         {
-            host.Frame();
             barShown |= Data.INSTANCE.progressBar.transform.parent.gameObject.activeSelf && Data.INSTANCE.percentLabel.text.EndsWith("%");
-        }
+            return Top == "Home";
+        });
         Assert.True(barShown);
         Assert.Equal("Home", Top);
         foreach (string file in new[] { "vehicles", "dealers", "postcode_locations", "app_settings", "user", "brochures/aurora/index.html" })
@@ -142,8 +142,11 @@ public class JobTests : AppTest
         Assert.Contains("VR content is available for this model would you like to download it?\\n\\n4.0 KB", Screen);
         Play("click Warning/submit");
         bool progressShown = false;
-        for (int i = 0; i < 120; i++, host.Frame())
+        Run(2, () =>
+        {
             progressShown |= Data.INSTANCE.modelSelect.modelOptions[0].progress.transform.parent.gameObject.activeSelf;
+            return false;
+        });
         Assert.True(progressShown);
         Assert.Equal(1f, Data.INSTANCE.modelSelect.modelOptions[0].vrLogo.alpha);
         Assert.Contains("vrNumberLabel: 1", Screen);
@@ -406,11 +409,12 @@ public class JobTests : AppTest
         Play("click Home/adminBtn\nwait 1\ntype Passcode/passcodeInputField 123456\nclick Passcode/loginBtn");
         var counts = new System.Collections.Generic.HashSet<string>();
         bool faded = false;
-        for (int i = 0; i < 180; i++, host.Frame())
+        Run(3, () =>
         {
             counts.Add(Get<Text>("AdminDashboard/brouchuerCountLabel").text);
             faded |= Find("AdminDashboard/userContainer").transform.childCount > 0 && Get<CanvasGroup>("AdminDashboard/userContainer/#0").alpha < 1;
-        }
+            return false;
+        });
         Assert.Equal("AdminDashboard", Top);
         int brochures = Data.INSTANCE.adminData.GetActivityCountLast30("brochure_activity");
         int vr = Data.INSTANCE.adminData.GetActivityCountLast30("vr_activity");
