@@ -44,6 +44,7 @@ public class MultiPartModel
     public Type type;
     public string key;
     public string value;
+    public byte[] data;
 }
 [Serializable]
 public class MultiPartFormQueObject:QueObject
@@ -59,6 +60,7 @@ public class DataQue : MonoBehaviour
     /// </summary>
     public int pollTime = 10;
     public List<QueObject> que = new List<QueObject>();
+    bool _posting;
 
     void Awake()
     {
@@ -127,10 +129,9 @@ public class DataQue : MonoBehaviour
         {
             if(mps.GetType() == typeof(MultipartFormFileSection))
             {
-                // For file sections, the section's bytes (decoded as UTF-8) go in key and the file
-                // name in value. PostQue rebuilds the file section from these two fields in that
-                // order.
-                lim.Add(new MultiPartModel { type = MultiPartModel.Type.file, key = Encoding.UTF8.GetString(mps.sectionData), value = mps.fileName });
+                // For file sections, the section name goes in key, the file name in value and the
+                // bytes unchanged in data. PostQue rebuilds the file section from these three fields.
+                lim.Add(new MultiPartModel { type = MultiPartModel.Type.file, key = mps.sectionName, value = mps.fileName, data = mps.sectionData });
                 continue;
             }
             lim.Add(new MultiPartModel { type = MultiPartModel.Type.data, key = mps.sectionName, value = Encoding.UTF8.GetString(mps.sectionData) });
@@ -143,23 +144,24 @@ public class DataQue : MonoBehaviour
 
     void PostQue()
     {
-        if (que.Count == 0)
+        // While a post is in flight, neither Poll nor an Add posts the head a second time.
+        if (que.Count == 0 || _posting)
         {
             return;
         }
-        // This cancels every pending Invoke on this component, including a scheduled Poll, so a
-        // timer cannot start a second post of the same head while this one is in flight.
+        // This cancels every pending Invoke on this component, including a scheduled Poll.
         this.CancelInvoke();
         // The head is always the oldest entry; items leave only from the front, so uploads go out
         // in the order they were added.
         QueObject qo = que.First();
+        _posting = true;
 
         if (qo.GetType() == typeof(JsonQueObject))
         {
-            DataImporter.PostJsonToUrl(qo.url, ((JsonQueObject)qo).json, PostResponce, null);
+            DataImporter.PostJsonToUrl(qo.url, ((JsonQueObject)qo).json, PostResponce, qo.headers);
         }else if (qo.GetType() == typeof(FormQueObject))
         {
-            DataImporter.PostDataToUrl(qo.url, ((FormQueObject)qo).form, PostResponce, null);
+            DataImporter.PostDataToUrl(qo.url, ((FormQueObject)qo).form, PostResponce, qo.headers);
         }else if (qo.GetType() == typeof(MultiPartFormQueObject))
         {
             List<IMultipartFormSection> multiPartForm = new List<IMultipartFormSection>();
@@ -167,14 +169,14 @@ public class DataQue : MonoBehaviour
             {
                 if(mpm.type== MultiPartModel.Type.file)
                 {
-                    multiPartForm.Add(new MultipartFormFileSection(mpm.key, mpm.value));
+                    multiPartForm.Add(new MultipartFormFileSection(mpm.key, mpm.data, mpm.value, null));
                 }else
                 {
                     multiPartForm.Add(new MultipartFormDataSection(mpm.key, mpm.value));
                 }
             }
 
-            DataImporter.PostMultipartFormToUrl(qo.url, multiPartForm, PostResponce, null);
+            DataImporter.PostMultipartFormToUrl(qo.url, multiPartForm, PostResponce, qo.headers);
         }
 
 
@@ -187,6 +189,7 @@ public class DataQue : MonoBehaviour
     /// </summary>
     void PostResponce(string responce, string error)
     {
+        _posting = false;
         if (error == null)
         {
             que.Remove(que.First());

@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using LordaRia.UINavigation;
 using LordaRia.XR;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using VoxelBusters.NativePlugins;
 using Xunit;
@@ -373,6 +378,54 @@ public class JobTests : AppTest
         Play("wait 3");
         Assert.Empty(DataQue.instance.que);
         Assert.Equal("third@example.com", (string)server.Leads.Last()["email"]);
+
+        // Added while the first is still in flight, and queued offline then sent with a poll every frame:
+        // each lead goes once.
+        Data.INSTANCE.currentCustomer.first_name = "Ann";
+        foreach (string email in new[] { "fourth@example.com", "fifth@example.com" })
+        {
+            Data.INSTANCE.currentCustomer.email = email;
+            CustomerModel.SubmitCustomer();
+        }
+        Play("wait 1");
+        DataQue.instance.pollTime = 0;
+        Play("offline");
+        foreach (string email in new[] { "sixth@example.com", "seventh@example.com", "eighth@example.com" })
+        {
+            Data.INSTANCE.currentCustomer.email = email;
+            CustomerModel.SubmitCustomer();
+            Play("wait 0.5");
+        }
+        Play("online\nwait 2");
+        Assert.Empty(DataQue.instance.que);
+        Assert.Equal(new[] { "fourth", "fifth", "sixth", "seventh", "eighth" }, server.Leads.TakeLast(5).Select(l => ((string)l["email"]).Split('@')[0]));
+
+        // A queued form keeps its headers, and a queued file its name and bytes.
+        int devices = server.Devices.Count;
+        var form = new WWWForm();
+        form.AddField("dui", "queued");
+        DataQue.AddForm("https://cms.example/api/user/register-device", form, new Dictionary<string, string> { { "Authorization", "Bearer " + OAuthConfig.accessToken } });
+        Play("wait 1");
+        Assert.Equal("queued", (string)server.Devices.Skip(devices).Single()["dui"]);
+
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        var request = listener.GetContextAsync();
+        byte[] photo = { 0x89, 0x50, 0x4E, 0x47, 0xFF, 0xD8, 0x00, 0xC3 };
+        DataQue.AddMultipartForm(url + "upload", new List<IMultipartFormSection> { new MultipartFormFileSection("photo", photo, "photo.png", "image/png") });
+        Run(1, () => request.IsCompleted);
+        Assert.True(request.IsCompleted);
+        var body = new MemoryStream();
+        request.Result.Request.InputStream.CopyTo(body);
+        request.Result.Response.Close();
+        string sent = Encoding.Latin1.GetString(body.ToArray());
+        Assert.Contains("name=\"photo\"; filename=\"photo.png\"", sent);
+        Assert.Contains(Encoding.Latin1.GetString(photo), sent);
     }
 
     [Fact]

@@ -46,11 +46,17 @@ namespace UnityEngine.Networking
 
     public class MultipartFormFileSection : IMultipartFormSection
     {
-        public MultipartFormFileSection(string data, string fileName) { sectionData = Encoding.UTF8.GetBytes(data ?? string.Empty); this.fileName = fileName; }
-        public string sectionName { get { return "file"; } }
+        public MultipartFormFileSection(string name, byte[] data, string fileName, string contentType)
+        {
+            sectionName = string.IsNullOrEmpty(name) ? "file" : name;
+            sectionData = data;
+            this.fileName = fileName;
+            this.contentType = contentType ?? "application/octet-stream";
+        }
+        public string sectionName { get; }
         public byte[] sectionData { get; }
         public string fileName { get; }
-        public string contentType { get { return "application/octet-stream"; } }
+        public string contentType { get; }
     }
 
     public class DownloadHandler
