@@ -106,9 +106,8 @@ public class Data : MonoBehaviour
 			if (DataImporter.instance.isBatching)
 			{
 				progressBar.transform.parent.gameObject.SetActive(true);
-				// Passing Time.time as the lerp factor makes it reach 1 after the first second, so
-				// after that the bar jumps straight to the batch progress.
-				progressBar.fillAmount = Mathf.Lerp(progressBar.fillAmount, DataImporter.instance.batchProgress, Time.time);
+				// Each frame the bar moves a deltaTime share of the way to the batch progress.
+				progressBar.fillAmount = Mathf.Lerp(progressBar.fillAmount, DataImporter.instance.batchProgress, Time.deltaTime);
 				percentLabel.text = (DataImporter.instance.batchProgress * 100).ToString("F0") + "%";
 			}
 			else
@@ -459,7 +458,7 @@ public class Data : MonoBehaviour
 			};
 
 			var form = new WWWForm();
-			form.AddField("platform", "android");
+			form.AddField("platform", Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android");
 			form.AddField("push_token", PushNotifications.INSTANCE.pushToken);
 			form.AddField("model", SystemInfo.deviceModel);
 			form.AddField("os", SystemInfo.operatingSystem);

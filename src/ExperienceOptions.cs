@@ -82,11 +82,16 @@ public class ExperienceOptions : UIManagerPanel
 
 	public void DigitalBrochureToggle(bool isON)
 	{
-		// The flag is not set here; the brochure popup records the email or SMS choice. A choice
-		// already recorded, restored in ViewWillAppear, opens no popup.
+		// The flags are not set here; the brochure popup records the email or SMS choice. A choice
+		// already recorded, restored in ViewWillAppear, opens no popup. Switching off clears both.
 		if(isON && !Data.INSTANCE.currentModel.customerInfo.email_send_digital_brochure && !Data.INSTANCE.currentModel.customerInfo.sms_send_digital_brochure)
 		{
 			UIManager.INSTANCE.PerformSegueWithIdentifier ("BrochureOptionsPopUp");
+		}
+		else if(!isON)
+		{
+			Data.INSTANCE.currentModel.customerInfo.email_send_digital_brochure = false;
+			Data.INSTANCE.currentModel.customerInfo.sms_send_digital_brochure = false;
 		}
 	}
 

@@ -117,7 +117,7 @@ public class Graph : UIManagerPanel
 			{
 				List<Vector2> data = new List<Vector2> ();
 				// Always 31 points with zeros for missing days; the x axis maximum is set to
-				// daysInMonth elsewhere.
+				// daysInMonth below.
 				for (int i = 1; i <= 31; i++) {
 					if (d.ContainsKey (i)) {
 						data.Add (new Vector2 (i, d [i]));
@@ -135,6 +135,7 @@ public class Graph : UIManagerPanel
 			}
 		}
 
+		graphMakerHelper.graph.xAxis.AxisMaxValue = daysInMonth;
 		graphMakerHelper.UpdateGraph();
 	}
 

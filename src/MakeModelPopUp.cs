@@ -25,10 +25,11 @@ public class MakeModelPopUp : UIManagerPanel
 	public void SetupMakeDropDown()
 	{
 		string[] options = (from m in Data.INSTANCE.app_settings.makes_and_models select m.make).Distinct().ToArray();
-		// The model dropdown starts with the make list; SetupModelDropDown replaces it once a make
-		// is chosen.
+		// The model dropdown starts with no options and its no-selection text; SetupModelDropDown
+		// fills it once a make is chosen.
 		makeDropdown.SetOptions (options, -1);
-		modelDropdown.SetOptions (options, -1);
+		modelDropdown.SetOptions (new string[0], -1);
+		modelDropdown.selected.text = modelDropdown.noSelectionText;
 	}
 
 	public void SetupModelDropDown()

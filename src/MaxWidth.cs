@@ -15,9 +15,9 @@ public class MaxWidth : MonoBehaviour
 
     void Update()
     {
-        // Once the width reaches maxWidth it is clamped there; otherwise it tracks the parent's
-        // width every frame.
-        if (_rectTransform.sizeDelta.x >= maxWidth)
+        // While the parent is at least maxWidth wide the width is clamped there; otherwise it
+        // tracks the parent's width every frame.
+        if (transform.parent.GetComponent<RectTransform>().rect.width >= maxWidth)
         {
             _rectTransform.sizeDelta = new Vector2(maxWidth, _rectTransform.sizeDelta.y);
         }

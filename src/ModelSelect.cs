@@ -125,15 +125,15 @@ public class ModelSelect : UIManagerPanel
             modelOption.description.text = vehcile.name;
 
             Texture2D img;
-            // Reuses the texture already on the prefab sprite if there is one; otherwise it makes
-            // a fresh 1024x1024 texture for the downloaded image to fill.
+            // Each row gets its own texture for the downloaded image to fill: the size of the
+            // prefab sprite's texture if there is one, otherwise 1024x1024.
             if (modelOption.image.sprite == null)
             {
                 img = new Texture2D(1024, 1024);
             }
             else
             {
-                img = modelOption.image.sprite.texture;
+                img = new Texture2D(modelOption.image.sprite.texture.width, modelOption.image.sprite.texture.height);
             }
 
             DataImporter.GetTextureFromUrl(vehcile.listing_image, img);
@@ -202,8 +202,8 @@ public class ModelSelect : UIManagerPanel
         itemSelected = true;
         
         List<string> urlsToDownload = new List<string>();
-        // The sizes are added as int, so the combined total must stay within int range.
-        int total_download_size = 0;
+        // The sizes are added as long, so several large files do not overflow the total.
+        long total_download_size = 0;
 
         foreach (VehicleModel vehicle in Data.INSTANCE.vehicles)
         {

@@ -25,10 +25,10 @@ public class UserPresent : MonoBehaviour
   {
     var _tempRotation = transform.eulerAngles;
     // Idle means every Euler axis stays within _delta degrees of the stored rotation: with 5 and y
-    // 90, the range is 85–95. Angles wrap, so 359 and 1 count as far apart.
-    if (_tempRotation.x >= _cameraRotation.x - _delta && _tempRotation.x <= _cameraRotation.x + _delta
-        && _tempRotation.y >= _cameraRotation.y - _delta && _tempRotation.y <= _cameraRotation.y + _delta
-        && _tempRotation.z >= _cameraRotation.z - _delta && _tempRotation.z <= _cameraRotation.z + _delta)
+    // 90, the range is 85–95. Angles wrap, so 359 and 1 count as 2 degrees apart.
+    if (Mathf.Abs(Mathf.DeltaAngle(_cameraRotation.x, _tempRotation.x)) <= _delta
+        && Mathf.Abs(Mathf.DeltaAngle(_cameraRotation.y, _tempRotation.y)) <= _delta
+        && Mathf.Abs(Mathf.DeltaAngle(_cameraRotation.z, _tempRotation.z)) <= _delta)
     {
       if (_idleCount >= 25)
       {

@@ -36,9 +36,11 @@ public class JobTests : AppTest
         Play("click Warning/submit\nwait 1");
         Assert.True(Find("Login/loginBtn").activeSelf);
         int devices = server.Devices.Count;
+        Application.platform = RuntimePlatform.IPhonePlayer;
         Play("type Login/emailInputField dealer@example.com\ntype Login/passwordInputField dealer123\nclick Login/loginBtn\nwait 3");
         Assert.Equal("Home", Top);
         var device = server.Devices[devices];
+        Assert.Equal("ios", (string)device["platform"]);
         Assert.Equal(PlayerPrefs.GetString("push_token"), (string)device["push_token"]);
         Assert.Equal(SystemInfo.deviceModel, (string)device["model"]);
         Assert.Equal(SystemInfo.operatingSystem, (string)device["os"]);
@@ -105,6 +107,8 @@ public class JobTests : AppTest
         Assert.Contains("dealerName: Northside Motors", Screen);
         Assert.Contains("[image] image 1080x1920", Screen);
         Assert.Equal(4, Data.INSTANCE.modelSelect.modelOptions.Count);
+        Play("click Home/privacyBtn\nwait 1");
+        Assert.Contains("privacyPolicy: Your details are held by Northside Motors", Screen);
 
         Directory.Delete(data, true);
         Start(offline: true);
@@ -159,6 +163,11 @@ public class JobTests : AppTest
         Assert.Equal("ModelSelect", Top);
         Play("click ModelSelect/modelContainer/#1/button\nwait 1\nclick Warning/cancel\nwait 1");
         Assert.Equal("DataCapture1", Top);
+
+        Data.INSTANCE.modelSelect.modelListBtnPrefab.image.sprite = new Texture2D(640, 360).ToSprite();
+        Data.INSTANCE.modelSelect.BuildModelsList();
+        Play("wait 1");
+        Assert.Equal(4, Data.INSTANCE.modelSelect.modelOptions.Select(m => m.image.sprite.texture).Distinct().Count());
     }
 
     [Fact]
@@ -242,6 +251,8 @@ public class JobTests : AppTest
         Assert.False(Get<Toggle>("ExperienceOptions/brouchureToggle").isOn);
         Play("toggle ExperienceOptions/brouchureToggle on\nwait 1\ntoggle BrochureOptionsPopUp/emailToggle on\nclick BrochureOptionsPopUp/sendBtn\nwait 1");
         Assert.True(Data.INSTANCE.currentModel.customerInfo.email_send_digital_brochure);
+        Play("toggle ExperienceOptions/brouchureToggle off\nwait 1");
+        Assert.False(Data.INSTANCE.currentModel.customerInfo.email_send_digital_brochure);
 
         Play("key Escape\nwait 1\nkey Escape\nwait 1\nkey Escape\nwait 1\nkey Escape\nwait 1\nkey Escape\nwait 1");
         Assert.Equal("ModelSelect", Top);
@@ -249,7 +260,9 @@ public class JobTests : AppTest
         Assert.Equal("ExperienceOptions", Top);
         Assert.False(Find("ExperienceOptions/header").activeSelf);
         Assert.Equal(new[] { "kmiToggle" }, new[] { "vrToggle", "testDriveToggle", "brouchureToggle", "kmiToggle" }.Where(t => Find("ExperienceOptions/" + t).activeSelf));
-        Play("toggle ExperienceOptions/kmiToggle on\nwait 1\npick MakeModelPopUp/makeDropdown Vauxhall\npick MakeModelPopUp/modelDropdown Astra\nclick MakeModelPopUp/submitBtn\nwait 1");
+        Play("toggle ExperienceOptions/kmiToggle on\nwait 1");
+        Assert.Empty(Get<Dropdown_OBDAREX>("MakeModelPopUp/modelDropdown").content.Cast<Transform>());
+        Play("pick MakeModelPopUp/makeDropdown Vauxhall\npick MakeModelPopUp/modelDropdown Astra\nclick MakeModelPopUp/submitBtn\nwait 1");
         Assert.Equal("Vauxhall", Data.INSTANCE.currentCustomer.current_make);
         Assert.Equal("Astra", Data.INSTANCE.currentCustomer.current_model);
         Assert.True(Data.INSTANCE.currentModel.customerInfo.newsletter_request);
@@ -677,6 +690,8 @@ public class JobTests : AppTest
         Play("wait 0.5");
         Assert.True(UserPresent.INSTANCE.isMoving);
         Play("wait 1");
+        Assert.False(UserPresent.INSTANCE.isMoving);
+        Play("head 10 359 0\nwait 1\nhead 10 1 0\nwait 0.5");
         Assert.False(UserPresent.INSTANCE.isMoving);
         camera.DoRecenter();
         Assert.Equal(camera.transform.eulerAngles.y, ui.eulerAngles.y, 1);

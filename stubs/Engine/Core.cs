@@ -215,6 +215,12 @@ namespace UnityEngine
             return co;
         }
 
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine co in EngineLoop.coroutines.Where(co => co.owner == this))
+                co.done = true;
+        }
+
         public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)

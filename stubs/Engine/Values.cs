@@ -151,6 +151,8 @@ namespace UnityEngine
         public static float Abs(float v) { return Math.Abs(v); }
         public static float Sqrt(float v) { return (float)Math.Sqrt(v); }
         public static float Pow(float v, float p) { return (float)Math.Pow(v, p); }
+        /// <summary>The shortest signed turn from current to target, in degrees (-180 to 180).</summary>
+        public static float DeltaAngle(float current, float target) { return ((target - current) % 360 + 540) % 360 - 180; }
     }
 
     public static class Random

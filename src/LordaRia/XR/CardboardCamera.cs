@@ -7,7 +7,7 @@ namespace LordaRia.XR
 {
     /// <summary>
     /// Switches one camera between normal and stereo viewing. Only the first instance to reach
-    /// Start is registered as the shared instance.
+    /// Start, or the one INSTANCE finds before then, is registered as the shared instance.
     /// </summary>
     public class CardboardCamera : MonoBehaviour
     {
@@ -40,7 +40,7 @@ namespace LordaRia.XR
             {
                 if (!_INSTANCE)
                 {
-                    new CardboardCamera();
+                    _INSTANCE = FindObjectOfType<CardboardCamera>();
                 }
                 return _INSTANCE;
             }
@@ -83,6 +83,8 @@ namespace LordaRia.XR
 
         public void DisableCardboard(bool displayError = false)
         {
+            // A switch to VR still waiting for landscape must not load the stereo device later.
+            StopAllCoroutines();
             StartCoroutine(SwitchOutOfVr());
             isCardboardEnabled = false;
 
@@ -204,8 +206,9 @@ namespace LordaRia.XR
         {
             Reset();
 
-            // Reset has already run for a duplicate camera, so a recenter is still queued.
-            if (_INSTANCE != null)
+            // Reset has already run for a duplicate camera, so a recenter is still queued. INSTANCE
+            // may have found this camera before its Start.
+            if (_INSTANCE != null && _INSTANCE != this)
             {
                 Debug.LogError("There is already a Cardboard Camera in the scene");
 
