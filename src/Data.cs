@@ -517,8 +517,8 @@ public class Data : MonoBehaviour
 
 		DataImporter.PostFormToUrl(BASE_URL + FORGOT_PASSWORD, form, (json, errors) =>
 		{
-			// Shows the same confirmation for every outcome, including errors.
-			ApiCallFailed("Password reset requested");
+			// Confirms only an accepted request; otherwise the error is shown.
+			ApiCallFailed(errors == null ? "Password reset requested" : errors);
 		}, headers);
 	}
 

@@ -73,6 +73,8 @@ public class JobTests : AppTest
         Assert.True(Find("Forgot/emailPopUp").activeSelf);
         Play("type Forgot/emailInputField dealer@example.com\nclick Forgot/recoverBtn\nwait 1");
         Assert.Contains("msg: Password reset requested", Screen);
+        Play("click Warning/submit\nwait 1\ntype Forgot/emailInputField nobody@example.com\nclick Forgot/recoverBtn\nwait 1");
+        Assert.Contains("msg: HTTP/1.1 422", Screen);
     }
 
     [Fact]
