@@ -414,8 +414,7 @@ namespace UnityEngine
                 return;
             mb.enableCalled = false;
             behaviours.Remove(mb);
-            foreach (Coroutine co in coroutines.Where(co => co.owner == mb))
-                co.done = true;
+            mb.StopAllCoroutines();
             Call(mb, "OnDisable");
         }
 
