@@ -18,12 +18,18 @@ public class ServerFixture : IDisposable
 
     public ServerFixture() { Server = Serve(); }
 
-    public static CmsServer Serve(int tokenSeconds = 3600)
+    public static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        return port;
+    }
+
+    public static CmsServer Serve(int tokenSeconds = 3600)
+    {
+        int port = FreePort();
         Environment.SetEnvironmentVariable("UNITY_HOSTS", "cms.example=http://127.0.0.1:" + port + ",data-portal.example=http://127.0.0.1:" + port);
         return new CmsServer(Path.Combine(AppContext.BaseDirectory, "data"), port, tokenSeconds);
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using LordaRia.UINavigation;
 using LordaRia.XR;
@@ -423,10 +422,7 @@ public class JobTests : AppTest
         Play("wait 1");
         Assert.Equal("queued", (string)server.Devices.Skip(devices).Single()["dui"]);
 
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
+        string url = "http://127.0.0.1:" + ServerFixture.FreePort() + "/";
         using var listener = new HttpListener();
         listener.Prefixes.Add(url);
         listener.Start();
