@@ -99,39 +99,39 @@ public class AdminDashboard : UIManagerPanel
 
     public void CountUpCounts()
     {
-        bool complete1 = false;
-        bool complete2 = false;
+        bool brochureComplete = false;
+        bool vrComplete = false;
 
         // The labels hold the running values, so they must contain only integer text while
         // counting.
-        int val1 = int.Parse(brouchuerCountLabel.text);
-        int val2 = int.Parse(vrCountLabel.text);
+        int brochureCount = int.Parse(brouchuerCountLabel.text);
+        int vrCount = int.Parse(vrCountLabel.text);
 
         // Counts up by one per tick; a target below the current value would never be reached by
         // this step.
-        if (val1 != _brouchureTargetCount)
+        if (brochureCount != _brouchureTargetCount)
         {
-            val1 += 1;
-            brouchuerCountLabel.text = val1.ToString();
+            brochureCount += 1;
+            brouchuerCountLabel.text = brochureCount.ToString();
         }
         else
         {
-            complete1 = true;
+            brochureComplete = true;
         }
 
-        if (val2 != _vrTargetCount)
+        if (vrCount != _vrTargetCount)
         {
-            val2 += 1;
-            vrCountLabel.text = val2.ToString();
+            vrCount += 1;
+            vrCountLabel.text = vrCount.ToString();
         }
         else
         {
-            complete2 = true;
+            vrComplete = true;
         }
 
         // Stops when both counters arrive or after five seconds, snapping the labels to the exact
         // targets.
-        if ((complete1 && complete2) || (Time.time - startCountTime) > 5f)
+        if ((brochureComplete && vrComplete) || (Time.time - startCountTime) > 5f)
         {
             brouchuerCountLabel.text = _brouchureTargetCount.ToString();
             vrCountLabel.text = _vrTargetCount.ToString();

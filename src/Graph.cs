@@ -146,8 +146,8 @@ public class Graph : UIManagerPanel
 	public Color? SetData(string label, string model_identifier)
 	{
 		Color ret = Color.white;
-		var ddd =  graphMakerHelper.seriesData.Where (d => d.model_identifier == model_identifier);
-		if (ddd.Count () == 0)
+		var modelSeries =  graphMakerHelper.seriesData.Where (d => d.model_identifier == model_identifier);
+		if (modelSeries.Count () == 0)
 		{
 			int index = 0;
 			foreach (GraphMakerHelper.series_data_t sd in graphMakerHelper.seriesData)
@@ -191,7 +191,7 @@ public class Graph : UIManagerPanel
 		}
 		else
 		{
-			GraphMakerHelper.series_data_t data = ddd.First();
+			GraphMakerHelper.series_data_t data = modelSeries.First();
 			int index = 0;
 			foreach (GraphMakerHelper.series_data_t sd in graphMakerHelper.seriesData)
 			{

@@ -110,18 +110,18 @@ public class GraphMakerHelper : MonoBehaviour
 
     public static series_data_t EmptyData(int dataLength, string name, string model_identifier)
     {
-        List<Vector2> _series = new List<Vector2>();
+        List<Vector2> points = new List<Vector2>();
         // x runs from 1 to dataLength. EmptyData(31, ...) gives (1,0) to (31,0).
         for (int i = 1; i <= dataLength; i++)
         {
-            _series.Add(new Vector2(i, 0));
+            points.Add(new Vector2(i, 0));
         }
 
         series_data_t empty_data = new series_data_t();
         empty_data.name = name;
         empty_data.model_identifier = model_identifier;
         empty_data.color = new Color();
-        empty_data.data = _series;
+        empty_data.data = points;
 
         return empty_data;
     }

@@ -182,7 +182,7 @@ public class MostActive : UIManagerPanel {
             return Color.white;
         }
         
-        List<KeyValuePair<string, int>> shares = 
+        List<KeyValuePair<string, int>> activeLeads = 
         Data.INSTANCE.adminData.GetMostActiveLeads(model_identifier, startDate.ToString(), endDate.ToString(), 100);
 
         foreach (Transform child in userContainer)
@@ -191,13 +191,13 @@ public class MostActive : UIManagerPanel {
         }
         
         int i = 1;
-        foreach(KeyValuePair<string, int> share in shares)
+        foreach(KeyValuePair<string, int> lead in activeLeads)
         {
             Text label = GameObject.Instantiate( textPrefab, userContainer ).GetComponent<Text>();
             label.gameObject.AddComponent<CanvasGroup>();
             // Numbers the leads from 1 in the order they were returned and shows only the name;
-            // share.Value is not shown.
-            label.text      = i + ". " + share.Key;
+            // lead.Value is not shown.
+            label.text      = i + ". " + lead.Key;
             label.alignment = TextAnchor.MiddleLeft;
             
             i++;

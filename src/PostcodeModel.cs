@@ -19,9 +19,9 @@ public class PostcodeModel
     {
         var records = new List<PostcodeModel>();
 
-        foreach (JSONObject dealerRecord in json.list)
+        foreach (JSONObject postcodeRecord in json.list)
         {
-            records.Add(JsonUtility.FromJson<PostcodeModel>(dealerRecord.ToString()));
+            records.Add(JsonUtility.FromJson<PostcodeModel>(postcodeRecord.ToString()));
         }
 
         return records;

@@ -29,9 +29,9 @@ public class VehicleModel
     {
         var records = new List<VehicleModel>();
 
-        foreach (JSONObject dealerRecord in json.list)
+        foreach (JSONObject vehicleRecord in json.list)
         {
-            records.Add(JsonUtility.FromJson<VehicleModel>(dealerRecord.ToString()));
+            records.Add(JsonUtility.FromJson<VehicleModel>(vehicleRecord.ToString()));
         }
 
         return records;
