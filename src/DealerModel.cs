@@ -49,11 +49,7 @@ public class DealerModel
 
             // Sorts every dealer by distance from the outcode centre; nothing is filtered or
             // truncated.
-            List<DealerModel> dealerList = Data.INSTANCE.dealers.OrderBy(dealer => Distance(new Vector2(pm.latitude, pm.longitude), new Vector2(dealer.latitude, dealer.longitude))).ToList();
-
-            List<DealerModel> searchedResult = dealerList;
-
-            return searchedResult;
+            return Data.INSTANCE.dealers.OrderBy(dealer => Distance(new Vector2(pm.latitude, pm.longitude), new Vector2(dealer.latitude, dealer.longitude))).ToList();
         }
         catch
         {

@@ -20,9 +20,7 @@ public class Home : UIManagerPanel {
 
 		// Range with int bounds excludes the max; with no images it returns 0 and the Count check
 		// prevents indexing.
-		int randomImageIndex = UnityEngine.Random.Range(0, backgroundImages.Count);
-
-		currentIndex = randomImageIndex;
+		currentIndex = UnityEngine.Random.Range(0, backgroundImages.Count);
 		if(backgroundImages.Count > 0)
 		{
 			image.sprite = backgroundImages[currentIndex].ToSprite();

@@ -82,25 +82,23 @@ public class AdminModel
 	public Dictionary<int,int> GetLeadActivity(string activityType, string model_identifier, string startDate, string endDate)
 	{
 		// Activity grouped by Day in Month
-		var result = activitys
+		return activitys
         .Where(activity => activity.date >= DateTime.Parse(startDate) && activity.date <= DateTime.Parse(endDate) && (model_identifier != null ? activity.model_identifier.Equals(model_identifier) : true))
         .GroupBy(activity => activity.date.Day, activity => activity)
         .OrderBy(leadGroup => leadGroup.Key)
         .Select(leadGroup => new KeyValuePair<int,int>(leadGroup.Key, activityType == "vr_activity" ?  (int)leadGroup.Sum(a => a.vr_views) : (int)leadGroup.Sum(a => a.brochure_requests))).ToDictionary(k => k.Key, v => v.Value);
-		return result;
 	}
 
 	public List<KeyValuePair<string,int>> GetMostActiveLeads(string model_identifier, string startDate, string endDate, int limit = 100)
 	{
 		// Leads are grouped by unique_id. The label is the first name seen for that id, so two
 		// leads with the same name can appear as separate entries.
-		var result = user_activity.Where(user => user.date >= DateTime.Parse(startDate) && user.date <= DateTime.Parse(endDate) && (model_identifier != null ? user.model_identifier.Equals(model_identifier) : true))
+		return user_activity.Where(user => user.date >= DateTime.Parse(startDate) && user.date <= DateTime.Parse(endDate) && (model_identifier != null ? user.model_identifier.Equals(model_identifier) : true))
 			.GroupBy(user => user.unique_id,   user => user)
 			.OrderByDescending(userGroup => userGroup.Sum(u => u.brochure_views))
 			.ThenBy(userGroup => userGroup.Key)
 			.Select(userGroup => new KeyValuePair<string,int>(userGroup.Select(u => u.name).First(), (int)userGroup.Sum(u => u.brochure_views)))
 			.Take(limit).ToList();
-		return result;
 	}
 }
 

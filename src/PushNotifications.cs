@@ -161,8 +161,7 @@ public class PushNotifications : MonoBehaviour
         _notification.AlertBody = _title;
         _notification.FireDate = DateTime.Now.AddSeconds(_fireAfterSec);
         _notification.RepeatInterval = _repeatInterval;
-        // The cast holds because Dictionary<string, string> implements IDictionary.
-        _notification.UserInfo = (System.Collections.IDictionary) _userInfo;
+        _notification.UserInfo = _userInfo;
         _notification.iOSProperties = _iOSProperties;
         _notification.AndroidProperties = _androidProperties;
 
