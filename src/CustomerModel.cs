@@ -52,7 +52,7 @@ public class CustomerModel
 
         // Queued rather than posted directly; the null argument means no completion callback is
         // attached here.
-        DataQue.AddJson("https://data-portal.example/api/app_api/?action=register_user",data.ToString(), null);
+        DataQue.AddJson(Data.SUBMIT_URL_ENCRYPTED,data.ToString(), null);
     }
 
    /// <summary>

@@ -89,7 +89,7 @@ public class DataQue : MonoBehaviour
         {
             instance.que = new List<QueObject>();
         }
-        System.IO.File.Delete(Application.persistentDataPath + "/Que");
+        System.IO.File.Delete(Application.persistentDataPath + "/" + DataQue.QUE_KEY);
     }
 
     public static void AddForm(string _url, WWWForm _form,Dictionary<string, string> _headers =null)

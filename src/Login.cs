@@ -81,7 +81,7 @@ public class Login : UIManagerPanel
 		OAuthConfig.USER_NAME = emailInputField.text;
 		OAuthConfig.PASSWORD = passwordInputField.text;
 
-		DataImporter.OAuth ("https://cms.example/oauth/token", false, LoginSuccess, LoginFailed, Data.INSTANCE.ApiCallFailed);
+		DataImporter.OAuth (Data.BASE_URL + Data.AUTH, false, LoginSuccess, LoginFailed, Data.INSTANCE.ApiCallFailed);
 
 	}
 

@@ -54,7 +54,7 @@ public class PasscodeReset : UIManagerPanel {
         // The account password is sent with the new pin so the server can authorise the change.
         form.AddField("password", passwordInputField.text);
         form.AddField("passcode", passcodeInputField.text);
-        DataImporter.PostFormToUrl("https://cms.example/api/passcode/reset", form, ResetCallback, headers);
+        DataImporter.PostFormToUrl(Data.BASE_URL + Data.PASSCODE_RESET, form, ResetCallback, headers);
     }
     
     /// <summary>
