@@ -418,7 +418,7 @@ public class JobTests : AppTest
         int devices = server.Devices.Count;
         var form = new WWWForm();
         form.AddField("dui", "queued");
-        DataQue.AddForm("https://cms.example/api/user/register-device", form, new Dictionary<string, string> { { "Authorization", "Bearer " + OAuthConfig.accessToken } });
+        DataQue.AddForm(Data.BASE_URL + Data.REGISTER, form, new Dictionary<string, string> { { "Authorization", "Bearer " + OAuthConfig.accessToken } });
         Play("wait 1");
         Assert.Equal("queued", (string)server.Devices.Skip(devices).Single()["dui"]);
 
